@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.ServiceModel;
+using System.ServiceModel.Description;
+
+namespace KactusDiscovery
+{
+    /// <summary>
+    /// Builds the session channel of contract T to the app server: valueA is its host and valueB
+    /// its port.
+    /// </summary>
+    public class ServiceWrapper<T>
+    {
+        public T Channel { get; private set; }
+
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/"));
+            KnownTypesSerializerBehavior.Apply(factory.Endpoint.Contract);
+            Channel = factory.CreateChannel();
+        }
+    }
+
+    /// <summary>
+    /// Mono's formatter ignores [ServiceKnownType] on synchronous operations, so this behaviour
+    /// hands each operation's own known types to its serializer. Both ends of the channel need it.
+    /// </summary>
+    public class KnownTypesSerializerBehavior : DataContractSerializerOperationBehavior
+    {
+        private readonly OperationDescription operation;
+
+        public KnownTypesSerializerBehavior(OperationDescription operation) : base(operation)
+        {
+            this.operation = operation;
+        }
+
+        public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
+        {
+            return base.CreateSerializer(type, name, ns, (knownTypes ?? new Type[0]).Concat(operation.KnownTypes).ToList());
+        }
+
+        public static void Apply(ContractDescription contract)
+        {
+            foreach (OperationDescription operation in contract.Operations)
+            {
+                operation.Behaviors.Remove<DataContractSerializerOperationBehavior>();
+                operation.Behaviors.Add(new KnownTypesSerializerBehavior(operation));
+            }
+        }
+    }
+}
