@@ -589,6 +589,7 @@ namespace AppServerBridge
             g_valueB = valueB;
             ServiceWrapper<IAppServerService> serviceWrapper = new ServiceWrapper<IAppServerService>(valueA, valueB);
             com = serviceWrapper.Channel; 
+            ((IClientChannel)com).Faulted += OnChannelFaulted;
         }
 
         #endregion
