@@ -1,7 +1,5 @@
 using System;
-using System.Linq;
 using System.Runtime.InteropServices;
-using AppServerBridge;
 using Xunit;
 
 namespace AppServerBridge.Tests
@@ -212,7 +210,6 @@ namespace AppServerBridge.Tests
                 restarted.Start();
                 object data;
                 Assert.Throws<COMException>(() => caller.Generic(new object[] { 1 }, out data));
-                caller.Dispose();
             }
         }
     }
