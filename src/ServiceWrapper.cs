@@ -38,7 +38,7 @@ namespace KactusDiscovery
 
         public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
         {
-            return base.CreateSerializer(type, name, ns, (knownTypes ?? new Type[0]).Concat(operation.KnownTypes).ToList());
+            return base.CreateSerializer(type, name, ns, knownTypes.Concat(operation.KnownTypes).ToList());
         }
 
         public static void Apply(ContractDescription contract)
