@@ -67,6 +67,16 @@ namespace AppServerStandIn
             }
         }
 
+        /// <summary>
+        /// The first value of each row that the statement reads.
+        /// </summary>
+        private static object[] FirstColumn(string sql, params object[] values)
+        {
+            List<object> rows = new List<object>();
+            Run(sql, values, rows);
+            return rows.Select(row => ((object[])row)[0]).ToArray();
+        }
+
         private static string Quote(string table)
         {
             return "\"" + table.Replace("\"", "\"\"") + "\"";
@@ -162,17 +172,13 @@ namespace AppServerStandIn
         public object AS_GetProviderNames()
         {
             CheckLogin();
-            List<object> rows = new List<object>();
-            Run("SELECT name FROM sqlite_master WHERE type = 'table' ORDER BY name", null, rows);
-            return string.Join(",", rows.Select(row => ((object[])row)[0]));
+            return string.Join(",", FirstColumn("SELECT name FROM sqlite_master WHERE type = 'table' ORDER BY name"));
         }
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
             CheckLogin();
-            List<object> rows = new List<object>();
-            Run("SELECT name FROM pragma_table_info(?)", new object[] { ProviderName }, rows);
-            return rows.Select(row => ((object[])row)[0]).ToArray();
+            return FirstColumn("SELECT name FROM pragma_table_info(?)", ProviderName);
         }
 
         public object AS_DataRequest(string ProviderName, object[] Data)
@@ -211,9 +217,8 @@ namespace AppServerStandIn
             CheckLogin();
             pDataOUT = pArrPrograma.Select(code =>
             {
-                List<object> rows = new List<object>();
-                Run("SELECT PATH FROM PROGRAMAS WHERE CODIGO = ?", new[] { code }, rows);
-                return rows.Count == 0 ? "" : ((object[])rows[0])[0];
+                object[] paths = FirstColumn("SELECT PATH FROM PROGRAMAS WHERE CODIGO = ?", code);
+                return paths.Length == 0 ? "" : paths[0];
             }).ToArray();
         }
     }
