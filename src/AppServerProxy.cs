@@ -66,9 +66,8 @@ namespace AppServerBridge
 
         #region codigo genrado por KNmGenAsm
         /// <summary>
-        /// On a communication failure or a timeout this method reconnects and retries once. A
-        /// second failure in the retry is not caught here and reaches the COM caller as a raw
-        /// exception.
+        /// On a communication failure or a timeout this method reconnects but does not send the
+        /// delta again, since the server may already have applied it before the reply was lost.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -88,26 +87,15 @@ namespace AppServerBridge
             {
                 throw new COMException(fe.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException cex)
             {
                 InicializaServer();
-                MyApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (MyApplyUpdates == null)
-                { return DBNull.Value; }
-                else
-                { return MyApplyUpdates; }
+                throw new COMException(cex.GetType().FullName + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException tex)
             {
                 InicializaServer();
-                MyApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (MyApplyUpdates == null)
-                { return DBNull.Value; }
-                else
-                { return MyApplyUpdates; }
-
+                throw new COMException(tex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -536,8 +524,8 @@ namespace AppServerBridge
             }
         }
         /// <summary>
-        /// Retries once after a reconnect on a communication failure or a timeout. The SQL is sent
-        /// again, so a statement that already ran on the server before the failure may run twice.
+        /// Reconnects on a communication failure or a timeout, but does not send the SQL again: the
+        /// statement may already have run on the server before the reply was lost.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -553,23 +541,15 @@ namespace AppServerBridge
             {
                 throw new COMException(fe.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException cex)
             {
                 InicializaServer();
-                object[] MyIN = (object[])pDataIN;
-                object[] MyOut;
-                int iResult = com.EjecutarSQL(MyIN, out MyOut, out pStError);
-                pDataOUT = MyOut;
-                return iResult;
+                throw new COMException(cex.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException tex)
             {
                 InicializaServer();
-                object[] MyIN = (object[])pDataIN;
-                object[] MyOut;
-                int iResult = com.EjecutarSQL(MyIN, out MyOut, out pStError);
-                pDataOUT = MyOut;
-                return iResult;
+                throw new COMException(tex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

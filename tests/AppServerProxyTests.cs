@@ -203,8 +203,19 @@ namespace AppServerBridge.Tests
                 AppServerProxy caller = restarted.LoggedIn();
                 restarted.Stop();
                 restarted.Start();
-                Assert.Equal(1, caller.EjecutarSQL(new object[] { "SELECT 1" }, out rows, out error));
-                Assert.Equal(new object[] { new object[] { 1L } }, rows);
+                int count;
+                object parameters = DBNull.Value, owner = null;
+                Assert.Equal(new object[] { new object[] { 1L } }, caller.AS_GetRecords("", -1, out count, 0, "SELECT 1", ref parameters, ref owner));
+
+                // A statement or an update whose reply is lost may have run, so it is not sent again.
+                restarted.Stop();
+                restarted.Start();
+                Assert.Throws<COMException>(() => caller.EjecutarSQL(new object[] { "CREATE TABLE T15 (A)" }, out rows, out error));
+                Assert.Equal(-1, caller.EjecutarSQL(new object[] { "SELECT * FROM T15" }, out rows, out error));
+                restarted.Stop();
+                restarted.Start();
+                Assert.Throws<COMException>(() => caller.AS_ApplyUpdates("SALIDAS", new object[] { new object[] { "P", "U", "E", "F" } }, -1, out count, ref owner));
+                Assert.Equal(0, caller.EjecutarSQL(new object[] { "SELECT * FROM SALIDAS" }, out rows, out error));
 
                 restarted.Stop();
                 restarted.Start();
