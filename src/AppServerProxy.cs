@@ -50,14 +50,14 @@ namespace AppServerBridge
 
         /// <summary>
         /// Builds a fresh channel and then replays the stored login, in that order, because the new
-        /// session has no login state. ProgramLogin returns 0 on a communication or timeout
-        /// failure, so only a result of 1 from the server raises here.
+        /// session has no login state. A refused login (1) and one that could not reach the server
+        /// (0, from ProgramLogin's communication and timeout handling) both raise here.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
             // If no login has run yet, g_data_in is null and the server receives a null array.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) 
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) <= 1) 
             {
                 throw new COMException(g_Txterror);
             }
