@@ -560,13 +560,15 @@ namespace AppServerBridge
         #region IAppServerProxy Members
 
         /// <summary>
-        /// Replaces the channel without closing the previous one, and records the values for later
+        /// Aborts the previous channel and replaces it, and records the values for later
         /// reconnects.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             ServiceWrapper<IAppServerService> serviceWrapper = new ServiceWrapper<IAppServerService>(valueA, valueB);
             com = serviceWrapper.Channel; 
             ((IClientChannel)com).Faulted += OnChannelFaulted;
