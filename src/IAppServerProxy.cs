@@ -20,7 +20,7 @@ namespace AppServerBridge
         void Set_Appserver(string valueA, string valueB);
 
         /// <summary>
-        /// Returns 0 when the connection fails, with the reason in p_txtError; a result of 1 is
+        /// Returns 0 when the connection fails, with the reason in p_txtError; a result of 0 or 1 is
         /// treated as a failed login during reconnection.
         /// </summary>
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
