@@ -9,14 +9,12 @@ namespace AppServerBridge.Tests
     /// </summary>
     public class AppServerProxyTests : IClassFixture<StandIn>
     {
-        private readonly StandIn server;
         private readonly AppServerProxy proxy;
         private object rows;
         private string error;
 
         public AppServerProxyTests(StandIn server)
         {
-            this.server = server;
             proxy = server.Shared;
         }
 
