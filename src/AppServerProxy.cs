@@ -36,8 +36,8 @@ namespace AppServerBridge
         /// The two values last given to Set_Appserver, kept so that a reconnect builds the channel
         /// with the same settings.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// Timeout text shown to the user; several catch blocks append it to the exception type
         /// name in place of the service message.
@@ -55,7 +55,7 @@ namespace AppServerBridge
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // If no login has run yet, g_data_in is null and the server receives a null array.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) <= 1) 
             {
@@ -565,8 +565,8 @@ namespace AppServerBridge
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             if (com != null)
                 ((IClientChannel)com).Abort();
             ServiceWrapper<IAppServerService> serviceWrapper = new ServiceWrapper<IAppServerService>(valueA, valueB);
