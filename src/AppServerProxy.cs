@@ -479,8 +479,7 @@ namespace AppServerBridge
             try
             {
                 object[] MyIN = (object[])pDataIN;
-                int iResult = com.GenerarRMT(MyIN);
-                return iResult;
+                return com.GenerarRMT(MyIN);
             }
             catch (FaultException fe)
             {
@@ -569,8 +568,7 @@ namespace AppServerBridge
             g_port = valueB;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            ServiceWrapper<IAppServerService> serviceWrapper = new ServiceWrapper<IAppServerService>(valueA, valueB);
-            com = serviceWrapper.Channel; 
+            com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
             ((IClientChannel)com).Faulted += OnChannelFaulted;
         }
 
