@@ -127,12 +127,12 @@ namespace AppServerBridge
                 arrParams[0] = Params;
             }
 
-            object AS_GetRecords;
+            object MyGetRecords;
             try
             {
-                AS_GetRecords = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
+                MyGetRecords = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
                 Params = "";
-                return AS_GetRecords;
+                return MyGetRecords;
             }
             catch (FaultException fe)
             {
@@ -141,16 +141,16 @@ namespace AppServerBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                AS_GetRecords = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
+                MyGetRecords = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
                 Params = "";
-                return AS_GetRecords;
+                return MyGetRecords;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                AS_GetRecords = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
+                MyGetRecords = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
                 Params = "";
-                return AS_GetRecords;
+                return MyGetRecords;
             }
             catch (Exception ex)
             {
