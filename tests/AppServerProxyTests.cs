@@ -43,9 +43,9 @@ namespace AppServerBridge.Tests
         [Fact]
         public void AsignaEmpresaAndActualizarSalidas_RecordTheExitWithUserAndCompany()
         {
-            proxy.AsignaEmpresa(new object[] { "EMP3" });
-            proxy.ActualizarSalidas("PROG7");
-            Assert.Equal(new object[] { new object[] { StandIn.User, "EMP3" } }, Sql("SELECT USUARIO, EMPRESA FROM SALIDAS WHERE CODIGO = ?", "PROG7"));
+            proxy.AsignaEmpresa(new object[] { "EMP1" });
+            proxy.ActualizarSalidas("PROG1");
+            Assert.Equal(new object[] { new object[] { StandIn.User, "EMP1" } }, Sql("SELECT USUARIO, EMPRESA FROM SALIDAS WHERE CODIGO = ?", "PROG1"));
         }
 
         [Fact]
@@ -57,9 +57,9 @@ namespace AppServerBridge.Tests
         [Fact]
         public void EjecutarSQL_ReturnsStatusRowsAndError()
         {
-            Sql("CREATE TABLE T5 (A INTEGER, B TEXT)");
-            Assert.Equal(2, proxy.EjecutarSQL(new object[] { "INSERT INTO T5 VALUES (?, ?), (2, 'y')", 1, "x" }, out rows, out error));
-            Assert.Equal(new object[] { new object[] { 1L, "x" }, new object[] { 2L, "y" } }, Sql("SELECT * FROM T5 ORDER BY A"));
+            Sql("CREATE TABLE STATEMENTS (A INTEGER, B TEXT)");
+            Assert.Equal(2, proxy.EjecutarSQL(new object[] { "INSERT INTO STATEMENTS VALUES (?, ?), (2, 'y')", 1, "x" }, out rows, out error));
+            Assert.Equal(new object[] { new object[] { 1L, "x" }, new object[] { 2L, "y" } }, Sql("SELECT * FROM STATEMENTS ORDER BY A"));
 
             Assert.Equal(-1, proxy.EjecutarSQL(new object[] { "SELECT * FROM MISSING" }, out rows, out error));
             Assert.Contains("no such table: MISSING", error);
@@ -79,10 +79,10 @@ namespace AppServerBridge.Tests
         [Fact]
         public void BuscarPathProgramaArreglo_ReturnsEachProgramsPath()
         {
-            Sql("INSERT INTO PROGRAMAS VALUES (?, ?)", "P8", "/apps/p8");
+            Sql("INSERT INTO PROGRAMAS VALUES (?, ?)", "PROG2", "/apps/prog2");
             object paths;
-            proxy.BuscarPathProgramaArreglo(new object[] { "P8", "NONE" }, "", "U", StandIn.User, out paths);
-            Assert.Equal(new object[] { "/apps/p8", "" }, paths);
+            proxy.BuscarPathProgramaArreglo(new object[] { "PROG2", "NONE" }, "", "U", StandIn.User, out paths);
+            Assert.Equal(new object[] { "/apps/prog2", "" }, paths);
         }
 
         [Fact]
@@ -94,23 +94,23 @@ namespace AppServerBridge.Tests
         [Fact]
         public void ASGetRecords_WrapsScalarAndDBNullParamsAndClearsThem()
         {
-            Sql("CREATE TABLE T10 (A INTEGER)");
-            Sql("INSERT INTO T10 VALUES (1), (2), (3)");
+            Sql("CREATE TABLE RECORDS (A INTEGER)");
+            Sql("INSERT INTO RECORDS VALUES (1), (2), (3)");
             int count;
             object owner = null;
 
             object parameters = 1;
-            object result = proxy.AS_GetRecords("T10", -1, out count, 0, "SELECT A FROM T10 WHERE A > ? ORDER BY A", ref parameters, ref owner);
+            object result = proxy.AS_GetRecords("RECORDS", -1, out count, 0, "SELECT A FROM RECORDS WHERE A > ? ORDER BY A", ref parameters, ref owner);
             Assert.Equal(new object[] { new object[] { 2L }, new object[] { 3L } }, result);
             Assert.Equal(2, count);
             Assert.Equal("", parameters);
 
             parameters = new object[] { 1, 3 };
-            result = proxy.AS_GetRecords("T10", -1, out count, 0, "SELECT A FROM T10 WHERE A > ? AND A < ?", ref parameters, ref owner);
+            result = proxy.AS_GetRecords("RECORDS", -1, out count, 0, "SELECT A FROM RECORDS WHERE A > ? AND A < ?", ref parameters, ref owner);
             Assert.Equal(new object[] { new object[] { 2L } }, result);
 
             parameters = DBNull.Value;
-            proxy.AS_GetRecords("T10", 2, out count, 0, null, ref parameters, ref owner);
+            proxy.AS_GetRecords("RECORDS", 2, out count, 0, null, ref parameters, ref owner);
             Assert.Equal(2, count);
             Assert.Equal("", parameters);
         }
@@ -118,13 +118,13 @@ namespace AppServerBridge.Tests
         [Fact]
         public void ASApplyUpdates_ReturnsDBNullWhenAllRowsGoIn()
         {
-            Sql("CREATE TABLE T11 (A INTEGER PRIMARY KEY, B TEXT)");
+            Sql("CREATE TABLE UPDATES (A INTEGER PRIMARY KEY, B TEXT)");
             int errors;
             object owner = null;
-            Assert.Equal(DBNull.Value, proxy.AS_ApplyUpdates("T11", new object[] { new object[] { 1, "a" }, new object[] { 2, "b" } }, -1, out errors, ref owner));
+            Assert.Equal(DBNull.Value, proxy.AS_ApplyUpdates("UPDATES", new object[] { new object[] { 1, "a" }, new object[] { 2, "b" } }, -1, out errors, ref owner));
             Assert.Equal(0, errors);
 
-            object failed = proxy.AS_ApplyUpdates("T11", new object[] { new object[] { 1, "c" }, new object[] { 3, "d" } }, -1, out errors, ref owner);
+            object failed = proxy.AS_ApplyUpdates("UPDATES", new object[] { new object[] { 1, "c" }, new object[] { 3, "d" } }, -1, out errors, ref owner);
             Assert.Equal(new object[] { new object[] { 1, "c" } }, failed);
             Assert.Equal(1, errors);
         }
@@ -132,10 +132,10 @@ namespace AppServerBridge.Tests
         [Fact]
         public void ASExecute_RunsTheCommandWithItsParams()
         {
-            Sql("CREATE TABLE T12 (A TEXT)");
+            Sql("CREATE TABLE EXECUTED (A TEXT)");
             object parameters = new object[] { "x" }, owner = null;
-            proxy.AS_Execute("T12", "INSERT INTO T12 VALUES (?)", ref parameters, ref owner);
-            Assert.Equal(new object[] { new object[] { "x" } }, Sql("SELECT A FROM T12"));
+            proxy.AS_Execute("EXECUTED", "INSERT INTO EXECUTED VALUES (?)", ref parameters, ref owner);
+            Assert.Equal(new object[] { new object[] { "x" } }, Sql("SELECT A FROM EXECUTED"));
         }
 
         [Fact]
@@ -208,8 +208,8 @@ namespace AppServerBridge.Tests
                 // A statement or an update whose reply is lost may have run, so it is not sent again.
                 restarted.Stop();
                 restarted.Start();
-                Assert.Throws<COMException>(() => caller.EjecutarSQL(new object[] { "CREATE TABLE T15 (A)" }, out rows, out error));
-                Assert.Equal(-1, caller.EjecutarSQL(new object[] { "SELECT * FROM T15" }, out rows, out error));
+                Assert.Throws<COMException>(() => caller.EjecutarSQL(new object[] { "CREATE TABLE LOST (A)" }, out rows, out error));
+                Assert.Equal(-1, caller.EjecutarSQL(new object[] { "SELECT * FROM LOST" }, out rows, out error));
                 restarted.Stop();
                 restarted.Start();
                 Assert.Throws<COMException>(() => caller.AS_ApplyUpdates("SALIDAS", new object[] { new object[] { "P", "U", "E", "F" } }, -1, out count, ref owner));
